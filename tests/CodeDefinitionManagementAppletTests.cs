@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Welririx.Core.Business;
+using Welririx.MetaData;
+using Welririx.UI.Web;
+using Welririx.UI.Web.Controls;
+using Xunit;
+
+namespace Welririx.Resources.Tests
+{
+    public class CodeDefinitionManagementAppletTests
+    {
+        private const string Store = @"<MetaData>
+  <ProductFamily ProductFamilyKey='1' Name='A' Owner='Welririx' />
+  <ProductFamily ProductFamilyKey='2' Name='A.B' Owner='Welririx' />
+  <ProductFamily ProductFamilyKey='3' Name='A.B.C' Owner='Welririx' />
+  <ProductFamily ProductFamilyKey='4' Name='A.D' Owner='Acme' />
+  <ProductFamily ProductFamilyKey='5' Name='Lic' Owner='Welririx' SystemLicenseValue='L1' />
+  <ProductFamily ProductFamilyKey='6' Name='Other' Owner='Acme' />
+  <ProductFamily ProductFamilyKey='7' Name='Other.Pad' Owner='Acme' SystemLicenseValue='   ' />
+  <ProductFamily ProductFamilyKey='8' Name='Empty' Owner='Acme' />
+  <Table Key='1' ProductFamilyKey='1' CommonID='Root' Type='CodeDefinition' TableStatus='Active' />
+  <Table Key='2' ProductFamilyKey='1' CommonID='Zeta' Type='CodeDefinition' TableStatus='Active' />
+  <Table Key='3' ProductFamilyKey='1' CommonID='Alpha' Type='CodeDefinition' TableStatus='Active' />
+  <Table Key='4' ProductFamilyKey='1' CommonID='Beta' Type='Data' TableStatus='Active' />
+  <Table Key='5' ProductFamilyKey='1' CommonID='Gamma' Type='CodeDefinition' TableStatus='Inactive' />
+  <Table Key='6' ProductFamilyKey='3' CommonID='Deep' Type='CodeDefinition' TableStatus='Active' />
+  <Table Key='7' ProductFamilyKey='4' CommonID='Ext' Type='CodeDefinition' TableStatus='Active' />
+  <Table Key='8' ProductFamilyKey='5' CommonID='Paid' Type='CodeDefinition' TableStatus='Active' />
+  <Table Key='9' ProductFamilyKey='6' CommonID='Rates' Type='CodeDefinition' TableStatus='Active' />
+  <Table Key='10' ProductFamilyKey='6' CommonID='Codes' Type='CodeDefinition' TableStatus='Active' />
+  <Table Key='11' ProductFamilyKey='7' CommonID='Pads' Type='CodeDefinition' TableStatus='Active' />
+  <Codes Code='N1' Description='Nord' />
+  <Codes Code='S1' Description='Sud' />
+  <Codes Code='N2' Description='Nadir' />
+  <Alpha Code='N9' Description='Ninth' />
+</MetaData>";
+
+        static CodeDefinitionManagementAppletTests()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, Store);
+            MetaDataStore.Open(path);
+        }
+
+        private static CodeDefinitionManagementApplet Load(User user)
+        {
+            CodeDefinitionManagementApplet applet = new CodeDefinitionManagementApplet { CurrentUser = user };
+            Assert.True(applet.InitView().IsSuccess);
+            Assert.True(new VisualDelegate(applet).Call("InitialLoad").IsSuccess);
+            return applet;
+        }
+
+        [Fact]
+        public void LoadFillsBothRootsByOwnerOncePerNameLeavingOutFamiliesWithNothingToShow()
+        {
+            CodeDefinitionManagementApplet applet = Load(new User());
+
+            Assert.Equal("~/CodeDefManagementTree.aspx", applet.ViewPage);
+            Assert.Equal(new[]
+            {
+                "CmdAddRootTreeNode trCodeDefManagementTree Agency Code Tables (AgencyCodeTables)",
+                "CmdAddRootTreeNode trCodeDefManagementTree Dorveren Code Tables (WelririxCodeTables)",
+                "CmdTreeReplaceNode trCodeDefManagementTree WelririxCodeTables Dorveren Code Tables (WelririxCodeTables) [A (Family_-_1)]",
+                "CmdTreeReplaceNode trCodeDefManagementTree AgencyCodeTables Agency Code Tables (AgencyCodeTables) [A (Family_-_4), Other (Family_-_6)]",
+            }, applet.Page.Sent);
+        }
+    }
+}
