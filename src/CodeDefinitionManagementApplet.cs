@@ -261,9 +261,7 @@ namespace Welririx.Resources
 
                 foreach (IProductFamily testProductFamily in subProductFamilies)
                 {                    
-                    // The blank license check here does not trim, unlike the root level, so a
-                    // license value made only of spaces counts as blank at the root but not here.
-                    if (purchasedLicences.Contains(testProductFamily.SystemLicenseValue) || testProductFamily.SystemLicenseValue.Length == 0)
+                    if (purchasedLicences.Contains(testProductFamily.SystemLicenseValue) || testProductFamily.SystemLicenseValue.Trim().Length == 0)
                     {
                         // Descendants must share the owner and have the "Name." prefix, so for "A"
                         // the family "A.B.C" shows as "B" and "AB" is excluded.

@@ -53,6 +53,18 @@ namespace Welririx.Resources.Tests
             return applet;
         }
 
+        /// <summary>
+        /// Posts the node as the tree's action node, calls the method as the client's action does,
+        /// and gives what the applet sent to the page for it.
+        /// </summary>
+        private static List<string> Act(CodeDefinitionManagementApplet applet, string method, string nodeId)
+        {
+            applet.Page.Sent.Clear();
+            applet.Page.Posted["trCodeDefManagementTree"] = new TreeSelectionState { ActionNodeId = nodeId };
+            Assert.True(new VisualDelegate(applet).Call(method).IsSuccess);
+            return applet.Page.Sent;
+        }
+
         [Fact]
         public void LoadFillsBothRootsByOwnerOncePerNameLeavingOutFamiliesWithNothingToShow()
         {
@@ -66,6 +78,12 @@ namespace Welririx.Resources.Tests
                 "CmdTreeReplaceNode trCodeDefManagementTree WelririxCodeTables Dorveren Code Tables (WelririxCodeTables) [A (Family_-_1)]",
                 "CmdTreeReplaceNode trCodeDefManagementTree AgencyCodeTables Agency Code Tables (AgencyCodeTables) [A (Family_-_4), Other (Family_-_6)]",
             }, applet.Page.Sent);
+        }
+
+        [Fact]
+        public void ExpandListsASubFamilyWhoseLicenceValueIsOnlySpaces()
+        {
+            Assert.Contains("CmdAddTreeNode trCodeDefManagementTree Family_-_6 Pad (Family_-_7)", Act(Load(new User()), "LoadChildNodes", "Family_-_6"));
         }
     }
 }
