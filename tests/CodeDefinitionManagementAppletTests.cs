@@ -65,6 +65,11 @@ namespace Welririx.Resources.Tests
             return applet.Page.Sent;
         }
 
+        private static string[] GridCodes(CodeDefinitionManagementApplet applet)
+        {
+            return ((Grid)applet.Page.Controls["sGrid"]).Rows.Select(row => (string)row["Code"]).ToArray();
+        }
+
         [Fact]
         public void LoadFillsBothRootsByOwnerOncePerNameLeavingOutFamiliesWithNothingToShow()
         {
@@ -81,9 +86,100 @@ namespace Welririx.Resources.Tests
         }
 
         [Fact]
+        public void LicensedFamilyIsShownOnlyToAUserWhoBoughtItsLicence()
+        {
+            User user = new User();
+            Assert.DoesNotContain(Load(user).Page.Sent, sent => sent.Contains("Lic (Family_-_5)"));
+
+            user.GetPurchasedServerLicList().Add("L1", "L1");
+            Assert.Contains(Load(user).Page.Sent, sent => sent.Contains("[A (Family_-_1), Lic (Family_-_5)]"));
+        }
+
+        [Fact]
+        public void ExpandListsNextNameSegmentsOfTheSameOwnerThenActiveCodeTablesByCommonID()
+        {
+            Assert.Equal(new[]
+            {
+                "CmdResetNode trCodeDefManagementTree Family_-_1",
+                "CmdNoMoreTreeNodes trCodeDefManagementTree Family_-_1",
+                "CmdAddTreeNode trCodeDefManagementTree Family_-_1 B (Family_-_2)",
+                "CmdAddTreeNode trCodeDefManagementTree Family_-_1 Alpha (Table_-_3)",
+                "CmdNoMoreTreeNodes trCodeDefManagementTree Table_-_3",
+                "CmdAddTreeNode trCodeDefManagementTree Family_-_1 Zeta (Table_-_2)",
+                "CmdNoMoreTreeNodes trCodeDefManagementTree Table_-_2",
+            }, Act(Load(new User()), "LoadChildNodes", "Family_-_1"));
+        }
+
+        [Fact]
         public void ExpandListsASubFamilyWhoseLicenceValueIsOnlySpaces()
         {
             Assert.Contains("CmdAddTreeNode trCodeDefManagementTree Family_-_6 Pad (Family_-_7)", Act(Load(new User()), "LoadChildNodes", "Family_-_6"));
         }
+
+        [Fact]
+        public void SelectingAStandardTableOpensItsSearchViewAndEnablesTheButtons()
+        {
+            CodeDefinitionManagementApplet applet = Load(new User());
+
+            Assert.Equal(new[]
+            {
+                "SwapView uccCodes search view of Codes: Code, Description",
+                "CmdSetInternalButtonDisabled btnSearch False",
+                "CmdSetInternalButtonDisabled btnClear False",
+                "CmdSetInternalButtonDisabled btnPrint False",
+            }, Act(applet, "DisplayNodeGrid", "Table_-_10"));
+            Assert.Null(((Grid)applet.Page.Controls["sGrid"]).OnDoubleClickRuleId);
+        }
+
+        [Fact]
+        public void SelectingANonStandardTableOrAnotherNodeShowsTheBlankViewAndATableKeyOfOneNothing()
+        {
+            string[] blank =
+            {
+                "SwapView uccCodes ~/CodeDefBlank.ascx",
+                "CmdSetInternalButtonDisabled btnSearch True",
+                "CmdSetInternalButtonDisabled btnClear True",
+                "CmdSetInternalButtonDisabled btnPrint True",
+            };
+            CodeDefinitionManagementApplet applet = Load(new User());
+
+            Assert.Equal(blank.Concat(new[] { "MessageBox The selected code table is not a standard code definition." }), Act(applet, "DisplayNodeGrid", "Table_-_9"));
+            Assert.Equal(blank, Act(applet, "DisplayNodeGrid", "Family_-_6"));
+            Assert.Empty(Act(applet, "DisplayNodeGrid", "Table_-_1"));
+        }
+
+        [Fact]
+        public void SearchShowsTheSelectedTablesRowsThatMatchTheTypedFields()
+        {
+            CodeDefinitionManagementApplet applet = Load(new User());
+            Act(applet, "DisplayNodeGrid", "Table_-_10");
+            applet.Page.Posted["Code"] = "N%";
+
+            Assert.True(new VisualDelegate(applet).Call("PerformSearch").IsSuccess);
+            Assert.Equal(new[] { "N1", "N2" }, GridCodes(applet));
+        }
+
+        [Fact]
+        public void ClearEmptiesTheGrid()
+        {
+            CodeDefinitionManagementApplet applet = Load(new User());
+            Act(applet, "DisplayNodeGrid", "Table_-_10");
+            Assert.True(new VisualDelegate(applet).Call("PerformSearch").IsSuccess);
+            Assert.Equal(3, GridCodes(applet).Length);
+
+            Assert.True(new VisualDelegate(applet).Call("ClearForm").IsSuccess);
+            Assert.Empty(GridCodes(applet));
+        }
+    }
+}
+
+namespace Acme.Other
+{
+    /// <summary>
+    /// The component class of the table Rates in family Other of owner Acme.
+    /// </summary>
+    [Welririx.Core.Business.CodeDefinition(IsStandardCodeDefinition = false)]
+    public class Rates : Welririx.Core.Business.IComponentCode
+    {
     }
 }
