@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Threading;
 using System.Web;
 using System.Web.Hosting;
 using Welririx.Core;
