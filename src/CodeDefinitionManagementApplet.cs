@@ -105,7 +105,7 @@ namespace Welririx.Resources
 
             if (nodeId.StartsWith(ProductFamilyNodePrefix))
             {
-                PopulateProductFamilyNode(nodeId);
+                result += PopulateProductFamilyNode(nodeId);
             }
 
             return result;

@@ -97,6 +97,7 @@ namespace Welririx.Resources.Tests
         [Fact]
         public void ExpandListsNextNameSegmentsOfTheSameOwnerThenActiveCodeTablesByCommonID()
         {
+            CodeDefinitionManagementApplet applet = Load(new User());
             Assert.Equal(new[]
             {
                 "CmdResetNode trCodeDefManagementTree Family_-_1",
@@ -106,7 +107,11 @@ namespace Welririx.Resources.Tests
                 "CmdNoMoreTreeNodes trCodeDefManagementTree Table_-_3",
                 "CmdAddTreeNode trCodeDefManagementTree Family_-_1 Zeta (Table_-_2)",
                 "CmdNoMoreTreeNodes trCodeDefManagementTree Table_-_2",
-            }, Act(Load(new User()), "LoadChildNodes", "Family_-_1"));
+            }, Act(applet, "LoadChildNodes", "Family_-_1"));
+
+            // A family that is no longer in the store fails to load, and the expand says so.
+            applet.Page.Posted["trCodeDefManagementTree"] = new TreeSelectionState { ActionNodeId = "Family_-_99" };
+            Assert.True(new VisualDelegate(applet).Call("LoadChildNodes").HasFailed);
         }
 
         [Fact]
