@@ -230,19 +230,19 @@ namespace Welririx.Resources
         }
 
         //Generate the product family node for the tree
-        protected Result PopulateProductFamilyNode(string productFamilyNode)
+        protected Result PopulateProductFamilyNode(string productFamilyNodeId)
         {
             Result result = Result.Success;
 
             // The node is reset and marked as having no more children before it is refilled, so
             // expanding it again does not add duplicate children.
-            result += Page.AddCommand(new CmdResetNode(CodeDefManagementTreeID, productFamilyNode));
-            result += Page.AddCommand(new CmdNoMoreTreeNodes(CodeDefManagementTreeID, productFamilyNode));
+            result += Page.AddCommand(new CmdResetNode(CodeDefManagementTreeID, productFamilyNodeId));
+            result += Page.AddCommand(new CmdNoMoreTreeNodes(CodeDefManagementTreeID, productFamilyNodeId));
 
             //Extract id of the product family.
-            int start = productFamilyNode.IndexOf("_-_") + "_-_".Length;
+            int start = productFamilyNodeId.IndexOf("_-_") + "_-_".Length;
             // Everything after the first "_-_" must be an integer; otherwise Int32.Parse throws.
-            int productFamilyId = Int32.Parse(productFamilyNode.Substring(start, productFamilyNode.Length - start));
+            int productFamilyId = Int32.Parse(productFamilyNodeId.Substring(start, productFamilyNodeId.Length - start));
 
             IProductFamily currentProductFamily = (IProductFamily)ServerApplication.NewComponent(ProductFamilyClass, null, this.CurrentUser);
             if (currentProductFamily != null)
@@ -291,7 +291,7 @@ namespace Welririx.Resources
                                 string nodeId = ProductFamilyNodePrefix + testProductFamily.ProductFamilyKey;
                                 TreeNodeWeb productFamilyNodeWeb = new TreeNodeWeb(nodeId, displayNameForControl);
                                 productFamilyNodeWeb.IconUrl = "none";
-                                result += Page.AddCommand(new CmdAddTreeNode(CodeDefManagementTreeID, productFamilyNode, productFamilyNodeWeb));
+                                result += Page.AddCommand(new CmdAddTreeNode(CodeDefManagementTreeID, productFamilyNodeId, productFamilyNodeWeb));
                             }
                         }
                     }
@@ -311,7 +311,7 @@ namespace Welririx.Resources
                         string displayNameForControl = currentTable.CommonID;
                         TreeNodeWeb tableNode = new TreeNodeWeb(nodeId, displayNameForControl);
                         tableNode.IconUrl = "none";
-                        result += Page.AddCommand(new CmdAddTreeNode(CodeDefManagementTreeID, productFamilyNode, tableNode));                        
+                        result += Page.AddCommand(new CmdAddTreeNode(CodeDefManagementTreeID, productFamilyNodeId, tableNode));                        
                         result += Page.AddCommand(new CmdNoMoreTreeNodes(CodeDefManagementTreeID, nodeId));       
                     }
                 }
